@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Google.GData.Client;
 using Google.GData.Documents;
 using Google.GData.Client.ResumableUpload;
-using Google.GData.Client.Batch;
 using Google.Documents;
 using System.Windows.Forms;
 using System.IO;
