@@ -158,6 +158,7 @@ namespace Sync
                 }
 
                 DocumentsListQuery listQuery = new DocumentsListQuery();
+                listQuery.NumberToRetrieve = 10000;
                 DocumentsFeed feed = myService.Query(listQuery);
 
                 foreach (DocumentEntry entry in feed.Entries)

@@ -5,6 +5,8 @@
 // folder "gdata" in the system's temp folder. An account is the subfolder named by the user name and
 // a document is a file in it, titled by the file name. Sign-in is a plain stand-in that lets any user
 // name and password in, and the proxy settings are only kept, since nothing goes over the network.
+// A feed lists the documents by title, DocumentsService.DefaultPageSize of them unless the query asks
+// for more.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -137,14 +139,22 @@ namespace Google.GData.Documents
         }
 
         /// <summary>
-        /// Lists the account's documents, no more than NumberToRetrieve when that is set.
+        /// How many documents a feed holds when the query sets no NumberToRetrieve.
+        /// </summary>
+        public const int DefaultPageSize = 100;
+
+        /// <summary>
+        /// Lists the account's documents in the order of their titles, no more than
+        /// NumberToRetrieve, or DefaultPageSize when that is not set.
         /// </summary>
         public DocumentsFeed Query(DocumentsListQuery query)
         {
             DocumentsFeed feed = new DocumentsFeed();
-            foreach (String path in Directory.GetFiles(StubServer.AccountFolder(user)))
+            String[] paths = Directory.GetFiles(StubServer.AccountFolder(user));
+            Array.Sort(paths, StringComparer.Ordinal);
+            foreach (String path in paths)
             {
-                if (query.NumberToRetrieve > 0 && feed.Entries.Count == query.NumberToRetrieve)
+                if (feed.Entries.Count == (query.NumberToRetrieve > 0 ? query.NumberToRetrieve : DefaultPageSize))
                     break;
 
                 DocumentEntry entry = new DocumentEntry();

@@ -60,6 +60,19 @@ namespace Sync.Tests
         }
 
         [Fact]
+        public void DownloadFindsADocumentBeyondTheDefaultFeedPage()
+        {
+            Directory.CreateDirectory(account);
+            for (int i = 0; i < 100; i++)
+                File.WriteAllText(Path.Combine(account, "a" + i.ToString("000") + ".txt"), "");
+            File.WriteAllText(Path.Combine(account, "notes.txt"), "remote");
+
+            Run(local, "pw", "ali", "download", "notes.txt");
+
+            Assert.Equal("remote", File.ReadAllText(Path.Combine(local, "notes.txt")));
+        }
+
+        [Fact]
         public void ProxyFormUploadsAndDownloads()
         {
             Run(local, "pw", "localhost", "proxypw", "8080", "proxyuser", "ali", "upload", LocalFile("a.txt", "via proxy"));
