@@ -453,14 +453,14 @@ namespace Sync
         }        
 
         /// <summary>
-        /// Deletes every remote entry whose title equals p exactly.
+        /// Deletes every remote entry whose title equals the given title exactly.
         /// </summary>
-        private void remoteDelete(String p)
+        private void remoteDelete(String title)
         {
             DocumentsFeed feed = getRemoteFiles();
             foreach (DocumentEntry entry in feed.Entries)
             {
-                if (entry.Title.Text == p)
+                if (entry.Title.Text == title)
                     entry.Delete();
             }
         }
